@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using FlowVisualStudio.BaseModel;
 using FlowVisualStudio.BaseModel.Controls.DialogWindow;
 using FlowVisualStudio.BaseModel.Core;
-using FlowVisualStudio.BaseModel.FlowCore;
 using FlowVisualStudio.FlowFunction.Core;
 using FlowVisualStudio.FlowFunction.Model;
 using FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching;

@@ -1,4 +1,3 @@
-using FlowVisualStudio.Wizard.MainFunction.ToolSettingControllers;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;

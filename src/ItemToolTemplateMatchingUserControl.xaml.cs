@@ -1,5 +1,4 @@
 using FlowVisualStudio.BaseModel.Core;
-using FlowVisualStudio.Wizard.MainFunction.ToolSettingControllers;
 using System;
 using System.Text;
 using System.Windows;

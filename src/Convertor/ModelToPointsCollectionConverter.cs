@@ -1,5 +1,4 @@
 using FlowVisualStudio.BaseModel.Core;
-using FlowVisualStudio.FlowMachineVisionPlug.BackCore;
 using FlowVisualStudio.ImageOperate;
 using System;
 using System.Globalization;

@@ -1,7 +1,5 @@
 using FlowVisualStudio.BaseModel.Controls.DialogWindow;
 using FlowVisualStudio.BaseModel.Core;
-using FlowVisualStudio.FlowMachineVisionPlug.BackCore;
-using FlowVisualStudio.FlowMachineVisionPlug.BackCore.CalibrationBoard;
 using System.Windows;
 namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
 {

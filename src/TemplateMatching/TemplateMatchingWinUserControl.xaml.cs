@@ -2,7 +2,6 @@ using FlowVisualStudio.BaseModel;
 using FlowVisualStudio.BaseModel.Controls;
 using FlowVisualStudio.BaseModel.Controls.DialogWindow;
 using FlowVisualStudio.BaseModel.Core;
-using FlowVisualStudio.BaseModel.FlowCore;
 using FlowVisualStudio.ImageOperate;
 using FlowVisualStudio.FlowFunction.Core;
 using Microsoft.Win32;
@@ -20,10 +19,8 @@ using Prism.Mvvm;
 using System.Threading.Tasks;
 using System.Threading;
 using Thread = System.Threading.Thread;
-using FlowVisualStudio.FlowMachineVisionPlug.BackCore;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
-using FlowVisualStudio.FlowMachineVisionPlug.BackCore.CalibrationBoard;
 
 namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
 {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -92,6 +93,34 @@ namespace FlowMachineVisionPlug.Tests
                 using (Bitmap kept = roi.CropImage(source, new Rectangle(2, 3, 21, 10)))
                     Assert.Equal(new[] { 21, 10 }, new[] { kept.Width, kept.Height });
             }
+        }
+
+        [Fact]
+        public void EdgesOfAFilledSquareCloseAlongItsBorder()
+        {
+            using (var bitmap = new Bitmap(200, 150))
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.Black);
+                    graphics.FillRectangle(Brushes.White, 40, 30, 60, 60);
+                }
+                foreach (string filter in new[] { "canny", "sobel" })
+                {
+                    var edges = new FlowItemEdgesSubPix { Filter = filter };
+                    edges.InBitmap.SetDesiredValue(ImageBytes.FromBitmap(bitmap));
+                    Assert.Equal(RunResult.Success, edges.Run(new RunFunctionState()));
+                    Assert.Same(edges.InBitmap.GetValue(), edges.OutBitmap.GetValue());
+                    PathPoint contour = Assert.Single(edges.OutPathes.GetValue().Items);
+                    Assert.Equal(contour.Points.First(), contour.Points.Last());
+                    Assert.InRange(contour.Length, 230, 245);
+                    Assert.All(contour.Points, p => Assert.InRange(Math.Max(Math.Abs(p.X - 69.5), Math.Abs(p.Y - 59.5)), 29, 31));
+                }
+            }
+            var blank = new FlowItemEdgesSubPix();
+            blank.InBitmap.SetDesiredValue(ImageBytes.FromBitmap(new Bitmap(50, 40)));
+            blank.Run(new RunFunctionState());
+            Assert.Empty(blank.OutPathes.GetValue().Items);
         }
     }
 }

@@ -127,7 +127,8 @@ namespace FlowVisualStudio.ImageOperate
                 var part = new List<Point>();
                 foreach (Point point in contour.Points.Concat(new[] { new Point(double.NaN, double.NaN) }))
                 {
-                    if (rect.Contains(point))
+                    // Compared by hand: Mono's Rect.Contains does not answer as WPF's does.
+                    if (point.X >= rect.Left && point.X <= rect.Right && point.Y >= rect.Top && point.Y <= rect.Bottom)
                     {
                         part.Add(point);
                         continue;
@@ -272,17 +273,23 @@ namespace FlowVisualStudio.ImageOperate
                 foreach (ShapeMatch seed in seeds)
                 {
                     var best = new ShapeMatch { Model = model, Radius = radius, Score = -1 };
+                    double bestStrength = 0;
                     foreach (double angle in Steps(Math.Max(angleStart, seed.Angle - coarseAngle), Math.Min(angleEnd, seed.Angle + coarseAngle), angleStep))
                         foreach (double scale in Steps(Math.Max(scaleMin, seed.Scale - coarseScale), Math.Min(scaleMax, seed.Scale + coarseScale), scaleStep))
                         {
                             int[] offsets = Offsets(points, angle, scale);
-                            for (int y = (int)seed.Row - factor; y <= seed.Row + factor; y++)
-                                for (int x = (int)seed.Col - factor; x <= seed.Col + factor; x++)
+                            for (int y = (int)seed.Row - 2 * factor; y <= seed.Row + 2 * factor; y++)
+                                for (int x = (int)seed.Col - 2 * factor; x <= seed.Col + 2 * factor; x++)
                                 {
                                     double s = Score(fine, offsets, x, y, minScore);
-                                    if (s > best.Score)
+                                    if (s < 0 || s < best.Score)
+                                        continue;
+                                    // Of the poses with the same share, the one whose points lie on the strongest edges.
+                                    double strength = Strength(offsets, x, y);
+                                    if (s > best.Score || strength > bestStrength)
                                     {
                                         best.Row = y; best.Col = x; best.Angle = angle; best.Scale = scale; best.Score = s;
+                                        bestStrength = strength;
                                     }
                                 }
                         }
@@ -314,6 +321,18 @@ namespace FlowVisualStudio.ImageOperate
                 return offsets;
             }
 
+            private double Strength(int[] offsets, int x, int y)
+            {
+                double strength = 0;
+                for (int k = 0; k < offsets.Length; k += 2)
+                {
+                    int px = x + offsets[k], py = y + offsets[k + 1];
+                    if (px >= 0 && py >= 0 && px < fine.Width && py < fine.Height)
+                        strength += fine.Magnitude[py * fine.Width + px];
+                }
+                return strength;
+            }
+
             /// <summary>
             /// The share of points on an edge; -1 when the pose was given up early, always once it can no longer
             /// reach the wanted score, and sooner, by greediness, when its points so far fall short of it.
@@ -341,6 +360,7 @@ namespace FlowVisualStudio.ImageOperate
         {
             public readonly int Width, Height;
             public readonly bool[] Edge;
+            public readonly double[] Magnitude;
 
             public EdgeMap(byte[] gray, int width, int height, int factor, int minContrast)
             {
@@ -350,11 +370,11 @@ namespace FlowVisualStudio.ImageOperate
                 for (int y = 0; y < Height * factor; y++)
                     for (int x = 0; x < Width * factor; x++)
                         image[y / factor * Width + x / factor] += gray[y * width + x] / (double)(factor * factor);
-                Gradient(image, Width, Height, true, out _, out _, out double[] magnitude);
+                Gradient(image, Width, Height, true, out _, out _, out Magnitude);
                 Edge = new bool[Width * Height];
                 for (int i = 0; i < Edge.Length; i++)
                 {
-                    if (magnitude[i] >= minContrast)
+                    if (Magnitude[i] >= minContrast)
                     {
                         foreach (int k in Neighbours(i, Width, Height))
                             Edge[k] = true;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows;
-using System.Windows.Media;
 
 namespace FlowVisualStudio.ImageOperate
 {
@@ -68,17 +67,11 @@ namespace FlowVisualStudio.ImageOperate
         public double BrushThickness { get; set; } = 1;
 
         /// <summary>
-        /// The colour is kept in an object field: a field of a WPF type would stop this class from
-        /// loading under Mono, which has no PresentationCore.
+        /// 轮廓颜色：a System.Windows.Media.Color, or its text once loaded. It is kept as an object: a member of a
+        /// WPF type would stop this class from loading and saving under Mono, which has no PresentationCore.
         /// </summary>
-        private object strokeColor;
-
         [DataMember]
-        public Color StrokeColor
-        {
-            get => strokeColor is Color color ? color : Colors.Lime;
-            set => strokeColor = value;
-        }
+        public object StrokeColor { get; set; }
 
         /// <summary>
         /// 轮廓或显示方式改变后触发

@@ -90,7 +90,7 @@ namespace FlowVisualStudio.ImageOperate
                 collection.Updated += OnContoursUpdated;
                 if (collection.IsHide)
                     continue;
-                var brush = new SolidColorBrush(collection.StrokeColor);
+                var brush = new SolidColorBrush((Color)ColorConverter.ConvertFromString(collection.StrokeColor?.ToString() ?? "Lime"));
                 foreach (PathPoint pathPoint in collection.Items)
                 {
                     canvas.Children.Add(new Polyline

@@ -1,8 +1,11 @@
 // Stand-in for the host program's helpers: JSON save and load of flows and templates, and window lookup.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Windows;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace FlowVisualStudio.BaseModel
 {
@@ -10,6 +13,7 @@ namespace FlowVisualStudio.BaseModel
     {
         private static int deserializingDepth;
         private static readonly List<Action> afterDeserializing = new List<Action>();
+        private static readonly IContractResolver contractResolver = new ConstructorContractResolver();
 
         /// <summary>
         /// 正在JSON反序列化
@@ -38,7 +42,30 @@ namespace FlowVisualStudio.BaseModel
                 TypeNameHandling = TypeNameHandling.All,
                 PreserveReferencesHandling = PreserveReferencesHandling.All,
                 Formatting = Formatting.Indented,
+                ContractResolver = contractResolver,
             };
+        }
+
+        /// <summary>
+        /// A type without a parameterless constructor is created through its one constructor with default
+        /// arguments before its members are read, as one with such a constructor is, so that a reference back
+        /// to it from inside its own members (a template's view model reached again through its owner tool)
+        /// finds it.
+        /// </summary>
+        private class ConstructorContractResolver : DefaultContractResolver
+        {
+            protected override JsonObjectContract CreateObjectContract(Type objectType)
+            {
+                JsonObjectContract contract = base.CreateObjectContract(objectType);
+                ConstructorInfo[] constructors = objectType.GetConstructors();
+                if (contract.DefaultCreator == null && constructors.Length == 1)
+                {
+                    object[] arguments = constructors[0].GetParameters()
+                        .Select(t => t.ParameterType.IsValueType ? Activator.CreateInstance(t.ParameterType) : null).ToArray();
+                    contract.DefaultCreator = () => constructors[0].Invoke(arguments);
+                }
+                return contract;
+            }
         }
 
         /// <summary>

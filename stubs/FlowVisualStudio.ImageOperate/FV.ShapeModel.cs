@@ -241,9 +241,9 @@ namespace FlowVisualStudio.ImageOperate
                 // Coarse steps move the model's outer points by about one pixel of the reduced image.
                 double coarseAngle = Math.Max(angleStep, 180 / Math.PI * factor / radius);
                 double coarseScale = Math.Max(scaleStep, factor / radius);
-                int[] coarsePoints = Enumerable.Range(0, points.Length / 2).Where(i => i % Math.Max(1, points.Length / 2 / 80) == 0)
-                    .SelectMany(i => new[] { 2 * i, 2 * i + 1 }).ToArray();
-                double[] coarseOffsets = coarsePoints.Select(i => points[i] / factor).ToArray();
+                // About 80 of the points, in the reduced image's pixels.
+                double[] coarseOffsets = Enumerable.Range(0, points.Length / 2).Where(i => i % Math.Max(1, points.Length / 2 / 80) == 0)
+                    .SelectMany(i => new[] { points[2 * i] / factor, points[2 * i + 1] / factor }).ToArray();
 
                 // The best coarse pose at each place of the reduced image.
                 var found = new ShapeMatch[coarse.Width * coarse.Height];

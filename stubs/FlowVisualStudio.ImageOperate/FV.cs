@@ -82,7 +82,10 @@ namespace FlowVisualStudio.ImageOperate
                 byte[] indexed = ReadPixels(bitmap, out int stride);
                 for (int y = 0; y < height; y++)
                     for (int x = 0; x < width; x++)
-                        gray[y * width + x] = Luminance(entries[indexed[y * stride + x]]);
+                    {
+                        Color color = entries[indexed[y * stride + x]];
+                        gray[y * width + x] = Luminance(color.R, color.G, color.B);
+                    }
                 return gray;
             }
             using (Bitmap argb = To32bpp(bitmap))
@@ -92,15 +95,15 @@ namespace FlowVisualStudio.ImageOperate
                     for (int x = 0; x < width; x++)
                     {
                         int i = y * stride + x * 4;
-                        gray[y * width + x] = (byte)Math.Round(0.299 * pixels[i + 2] + 0.587 * pixels[i + 1] + 0.114 * pixels[i]);
+                        gray[y * width + x] = Luminance(pixels[i + 2], pixels[i + 1], pixels[i]);
                     }
             }
             return gray;
         }
 
-        private static byte Luminance(Color color)
+        private static byte Luminance(byte red, byte green, byte blue)
         {
-            return (byte)Math.Round(0.299 * color.R + 0.587 * color.G + 0.114 * color.B);
+            return (byte)Math.Round(0.299 * red + 0.587 * green + 0.114 * blue);
         }
 
         private static Bitmap To32bpp(Bitmap bitmap)

@@ -543,7 +543,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         }
 
         /// <summary>
-        /// Moves the entry toward the end of the list (index + 1); nothing happens at the last
+        /// Moves the entry toward the start of the list (index - 1); nothing happens at the first
         /// position.
         /// </summary>
         private void OnMoveUpTemplateClick(Button button)
@@ -552,8 +552,8 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             if (xldModel != null)
             {
                 int now = owner.IndexOf(xldModel);
-                int next = now + 1;
-                if (next > owner.Count - 1)
+                int next = now - 1;
+                if (next < 0)
                 {
                     return;
                 }
@@ -562,7 +562,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         }
 
         /// <summary>
-        /// Moves the entry toward the start of the list (index - 1); nothing happens at the first
+        /// Moves the entry toward the end of the list (index + 1); nothing happens at the last
         /// position.
         /// </summary>
         private void OnMoveDownTemplateClick(Button button)
@@ -571,8 +571,8 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             if (xldModel != null)
             {
                 int now = owner.IndexOf(xldModel);
-                int next = now - 1;
-                if (next < 0)
+                int next = now + 1;
+                if (next > owner.Count - 1)
                 {
                     return;
                 }

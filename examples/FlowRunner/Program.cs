@@ -9,11 +9,13 @@ using FlowVisualStudio.ImageOperate;
 namespace FlowRunner
 {
     /// <summary>
-    /// Does the host's part: reads an image file, or every file of a folder through 图像源, and runs each image through
+    /// Does the host's part: reads an image file, or a folder's files through 图像源, and runs each image through
     /// 灰度图, ROI and 边沿检测, each input linked to the previous tool's output. The template-matching tool needs WPF.
     /// </summary>
     internal static class Program
     {
+        private static bool anyFailed;
+
         private static int Main(string[] args)
         {
             if (args.Length != 1)
@@ -33,38 +35,50 @@ namespace FlowRunner
                 var state = new RunFunctionState();
                 while (!state.IsLastRun)
                 {
-                    Run(folder, state, () => $"{Describe(folder.OutBitmap.GetValue())} from {folder.SelectedImagePath.Path}");
-                    RunImage(folder.OutBitmap.GetValue(), gray, roi, edges);
+                    if (Run(folder, state, () => $"{Describe(folder.OutBitmap.GetValue())} from {folder.SelectedImagePath.Path}"))
+                        RunImage(folder.OutBitmap.GetValue(), gray, roi, edges);
                 }
             }
             else
             {
                 var read = new FlowItemToolReadImage();
                 read.ImagePath.SetDesiredValue(args[0]);
-                Run(read, new RunFunctionState(), () => Describe(read.OutBitmap.GetValue()));
-                RunImage(read.OutBitmap.GetValue(), gray, roi, edges);
+                if (Run(read, new RunFunctionState(), () => Describe(read.OutBitmap.GetValue())))
+                    RunImage(read.OutBitmap.GetValue(), gray, roi, edges);
             }
-            return 0;
+            return anyFailed ? 1 : 0;
         }
 
         private static void RunImage(ImageBytes image, FlowItemToolRgbToGray gray, FlowItemToolROI roi, FlowItemEdgesSubPix edges)
         {
             gray.InBitmap.SetDesiredValue(image);
-            Run(gray, new RunFunctionState(), () => Describe(gray.OutBitmap.GetValue()));
+            if (!Run(gray, new RunFunctionState(), () => Describe(gray.OutBitmap.GetValue())))
+                return;
             roi.InBitmap.SetDesiredValue(gray.OutBitmap.GetValue());
-            Run(roi, new RunFunctionState(), () => Describe(roi.OutBitmap.GetValue()));
+            if (!Run(roi, new RunFunctionState(), () => Describe(roi.OutBitmap.GetValue())))
+                return;
             edges.InBitmap.SetDesiredValue(roi.OutBitmap.GetValue());
             Run(edges, new RunFunctionState(), () => $"{edges.OutPathes.GetValue().Items.Count} edge contours");
         }
 
         /// <summary>
-        /// Runs a tool and prints its name and what came out.
+        /// Runs a tool and prints its name and what came out, or, as the host does when a tool throws, the error's message.
         /// </summary>
-        private static void Run(FlowItemTool tool, RunFunctionState state, Func<string> output)
+        private static bool Run(FlowItemTool tool, RunFunctionState state, Func<string> output)
         {
-            RunResult result = tool.Run(state);
             string name = tool.GetType().GetCustomAttribute<FlowItemToolInfoAttribute>().ToolFunctionName;
-            Console.WriteLine($"{name}: {result}, {output()}");
+            try
+            {
+                RunResult result = tool.Run(state);
+                Console.WriteLine($"{name}: {result}, {output()}");
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine($"{name}: {ex.Message}");
+                anyFailed = true;
+                return false;
+            }
         }
 
         private static string Describe(ImageBytes image)

@@ -35,8 +35,10 @@ namespace FlowRunner
                 var state = new RunFunctionState();
                 while (!state.IsLastRun)
                 {
-                    if (Run(folder, state, () => $"{Describe(folder.OutBitmap.GetValue())} from {folder.SelectedImagePath.Path}"))
-                        RunImage(folder.OutBitmap.GetValue(), gray, roi, edges);
+                    // 图像源's next run would start from the same state and fail again.
+                    if (!Run(folder, state, () => $"{Describe(folder.OutBitmap.GetValue())} from {folder.SelectedImagePath.Path}"))
+                        break;
+                    RunImage(folder.OutBitmap.GetValue(), gray, roi, edges);
                 }
             }
             else

@@ -135,6 +135,8 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
 
             //设置参数变量
             ImageBytes inImage = InBitmap.GetValue();
+            if (inImage == null)
+                throw new Exception("输入参数为空");
 
             // The search rectangle spans the whole image from the origin, e.g. a 640x480 input
             // gives Rect(0,0,640,480), so every pixel is searched.

@@ -114,6 +114,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
                 stride = probeData.Stride;
                 // Unlock before leaving the block; the stride value stays valid after unlock.
                 probeBitmap.UnlockBits(probeData);
+                probeBitmap.Dispose();
                 int bytesPerPixel = 1;
                 if (bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
                 {

@@ -87,13 +87,16 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         protected override RunResult DoFunction(RunFunctionState runFunctionState)
         {
             //运算
+            // A missing input image is an error, as in the ROI tool.
+            if (InBitmap.GetValue() == null)
+                throw new Exception("输入参数为空");
             var tempBmp = InBitmap.GetValue().ToBitmap();
-            // Needs an input image; GetValue must return a non-null image or the ToBitmap call
-            // above throws.
             var bmp = FV.RgbToGray(tempBmp);
 
             //输出参数的赋值
             OutBitmap.SetDesiredValue(ImageBytes.FromBitmap(bmp));
+            tempBmp.Dispose();
+            bmp.Dispose();
 
 
             return RunResult.Success;

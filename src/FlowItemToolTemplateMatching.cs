@@ -400,7 +400,9 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             Score.SetDesiredValue(0);
             OutBitmap.SetDesiredValue(InBitmap.GetValue());
             // Outputs are reset to zero first so a failed search never leaves values from the
-            // previous run. A null input image is not checked before conversion.
+            // previous run. A null input image is an error, as in the ROI tool.
+            if (InBitmap.GetValue() == null)
+                throw new Exception("输入参数为空");
             int n = FV.FindScaledShapeModelXld(InBitmap.GetValue().ToBitmap(), modelobj, angleStart, angleEnd, scaleMin, scaleMax,
                 minScore, numMatches, maxOverLap, subPix, numLevels, greediness, out double row, out double col, out double angle, out double scale, out double score, out object result);
             // Only a positive match count gives OK; otherwise the run aborts with the zeroed

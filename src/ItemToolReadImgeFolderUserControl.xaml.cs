@@ -63,6 +63,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             {
                 folderPath = folder.SelectedPath;
             }
+            folder.Dispose();
 
             var temp = this.DataContext as FlowItemToolReadImageFolder;
             if (folderPath != null)

@@ -188,6 +188,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
                     // traced later.
                     System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(filePath);
                     ImageBytes imageBytes = ImageBytes.FromBitmap(bitmap);
+                    bitmap.Dispose();
                     imageBytes.FilePath = filePath;
                     OriginBitmap = imageBytes;
                 }
@@ -218,8 +219,11 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
                     File.WriteAllText(openFileName, content);
                     ShowDieAway.Show(LanguageConvertor.Convert("保存模板工程成功"));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    CommonMessage message = new CommonMessage(MessageType.Error,
+                     this, "202612141000001", "保存模板工程失败：{0}", new object[] { ex.Message });
+                    CustomDialogWindow.ShowDialog(message, DialogType.Ok);
                 }
 
             }
@@ -289,10 +293,8 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
                     pathPointCollectionSelfDrawDataCropped.IsHide = pathPointCollectionSelfDrawData.IsHide;
                     pathPointCollectionSelfDrawDataCropped.StrokeColor = pathPointCollectionSelfDrawData.StrokeColor;
                     pathPointCollectionSelfDrawDataCropped.BrushThickness = pathPointCollectionSelfDrawData.BrushThickness;
-                    // After this assignment the backing fields hold the cropped contours, so the
-                    // loops below read cropped data.
-                    PathPointCollectionFilterData = pathPointCollectionFilterDataCropped;
-                    PathPointCollectionSelfDrawData = pathPointCollectionSelfDrawDataCropped;
+                    // The loops below read the cropped copies; the live contours stay whole, so a
+                    // later generation crops them afresh.
 
                     //2.生成模板
                     PathPointCollection pathPointCollection = new PathPointCollection();
@@ -302,17 +304,17 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
                         
                         // Filtered and self-drawn contours are merged; if both switches are off
                         // the model is built from an empty collection.
-                        for (int i = 0; i < pathPointCollectionFilterData.Items.Count; i++)
+                        for (int i = 0; i < pathPointCollectionFilterDataCropped.Items.Count; i++)
                         {
-                            pathPointCollection.Add(pathPointCollectionFilterData.Items[i]);
+                            pathPointCollection.Add(pathPointCollectionFilterDataCropped.Items[i]);
                         }
                     }
                     //根据预览面板界面的边界线创建模板
                     if (isUseUserDraw)
                     {
-                        for (int i = 0; i < pathPointCollectionSelfDrawData.Items.Count; i++)
+                        for (int i = 0; i < pathPointCollectionSelfDrawDataCropped.Items.Count; i++)
                         {
-                            pathPointCollection.Add(pathPointCollectionSelfDrawData.Items[i]);
+                            pathPointCollection.Add(pathPointCollectionSelfDrawDataCropped.Items[i]);
                         }
                     }
 
@@ -379,6 +381,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
                 var data1 = bitmap1.LockBits(new System.Drawing.Rectangle(0, 0, bitmap1.Width, bitmap1.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap1.PixelFormat);
                 width = data1.Stride;
                 bitmap1.UnlockBits(data1);
+                bitmap1.Dispose();
                 // Bytes per pixel turn the stride back into a pixel width; formats other than 8,
                 // 24 or 32 bits per pixel throw.
                 int pixelInBytes = 1;

@@ -25,7 +25,7 @@ using Colors = System.Windows.Media.Colors;
 namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
 {
     /// <summary>
-    /// TemplateMatchingWinUseControl.xaml 的交互逻辑
+    /// TemplateMatchingWinUserControl.xaml 的交互逻辑
     /// </summary>
     public partial class TemplateMatchingWinUserControl : UserControl
     {

@@ -71,17 +71,17 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             if (SelectedImagePath != null)
             {
                 // Relies on Index matching the item's position in AllImagePathList.
-                int temp = SelectedImagePath.Index;
-                temp--;
+                int index = SelectedImagePath.Index;
+                index--;
 
                 //边界处理
-                if (temp < 0)
+                if (index < 0)
                 {
                     // Stops at the first image instead of wrapping around.
-                    temp = 0;
+                    index = 0;
                 }
 
-                SelectedImagePath = AllImagePathList[temp];
+                SelectedImagePath = AllImagePathList[index];
             }
         }
         /// <summary>
@@ -92,17 +92,17 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             if (SelectedImagePath != null)
             {
                 // Relies on Index matching the item's position in AllImagePathList.
-                int temp = SelectedImagePath.Index;
-                temp++;
+                int index = SelectedImagePath.Index;
+                index++;
 
                 //边界处理
-                if (temp > AllImagePathList.Count - 1)
+                if (index > AllImagePathList.Count - 1)
                 {
                     // Stops at the last image instead of wrapping around.
-                    temp = AllImagePathList.Count - 1;
+                    index = AllImagePathList.Count - 1;
                 }
 
-                SelectedImagePath = AllImagePathList[temp];
+                SelectedImagePath = AllImagePathList[index];
             }
         }
         #endregion 自定义命令
@@ -162,7 +162,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
                 if (e.Action == NotifyCollectionChangedAction.Remove)
                 {
                     //有一个路径不正确
-                    var isRightInFlag = false;
+                    var hasInvalidPath = false;
 
                     // After a removal, indices are renumbered so each Index equals its list
                     // position again; the Previous, Next and run steps depend on this.
@@ -172,11 +172,11 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
 
                         if (!AllImagePathList[i].Validate)
                         {
-                            isRightInFlag = true;
+                            hasInvalidPath = true;
                         }
                     }
                     // The error is cleared only when no invalid path is left.
-                    if (!isRightInFlag)
+                    if (!hasInvalidPath)
                     {
                         this.SolutionMessage1.IsOff();
                     }
@@ -275,8 +275,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
      {
          if (selectedImagePath != null)
          {
-             var temp = new BitmapPath(selectedImagePath.Path);
-             OutBitmapPath = temp;
+             OutBitmapPath = new BitmapPath(selectedImagePath.Path);
          }
          else
          {
@@ -306,32 +305,31 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         protected override RunResult DoFunction(RunFunctionState runFunctionState)
         {
             // Needs a selected image; with nothing selected this line throws.
-            int temp = SelectedImagePath.Index; ;
+            int index = SelectedImagePath.Index;
 
             if (autoIncrease)
             {
 
-                temp++;
+                index++;
 
             }
 
             //边界处理
-            if (temp > AllImagePathList.Count - 1)
+            if (index > AllImagePathList.Count - 1)
             {
                 // Stays on the last image at the end of the list; it does not wrap to the first.
-                temp = AllImagePathList.Count - 1;
+                index = AllImagePathList.Count - 1;
             }
 
 
             //更新选择的图片
-            this.SetProperty(ref selectedImagePath, AllImagePathList[temp]);
+            this.SetProperty(ref selectedImagePath, AllImagePathList[index]);
 
 
             //更新输出
             if (selectedImagePath != null)
             {
-                var temp1 = new BitmapPath(selectedImagePath.Path);
-                OutBitmapPath = temp1;
+                OutBitmapPath = new BitmapPath(selectedImagePath.Path);
             }
             else
             {
@@ -344,7 +342,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             {
                 // Marks the last image so the caller can stop, e.g. with 5 images the run that
                 // lands on index 4 sets IsLastRun.
-                runFunctionState.IsLastRun = (temp == AllImagePathList.Count - 1);
+                runFunctionState.IsLastRun = (index == AllImagePathList.Count - 1);
             }
 
 

@@ -49,9 +49,9 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         /// </summary>
         private void bt_RemoveFolderClick(object sender, RoutedEventArgs e)
         {
-            var temp = this.DataContext as FlowItemToolReadImageFolder;
+            var flowItemToolReadImageFolder = this.DataContext as FlowItemToolReadImageFolder;
 
-            temp.AllImagePathList.Clear();
+            flowItemToolReadImageFolder.AllImagePathList.Clear();
         }
 
         private void bt_AddImageFolderClick(object sender, RoutedEventArgs e)
@@ -65,24 +65,23 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             }
             folder.Dispose();
 
-            var temp = this.DataContext as FlowItemToolReadImageFolder;
+            var flowItemToolReadImageFolder = this.DataContext as FlowItemToolReadImageFolder;
             if (folderPath != null)
             {
-                var filePath = folderPath;
                 // Adds every file in the folder, with no filter on type, and skips subfolders.
-                var filenames = System.IO.Directory.GetFiles(filePath);
+                var filenames = System.IO.Directory.GetFiles(folderPath);
                 for (int i = 0; i < filenames.Length; i++)
                 {
                     // Index is taken from the count before each add, so new items continue the
                     // numbering, e.g. 3 existing items give the next one Index 3.
-                    temp.AllImagePathList.Add(new ImagePath() { Path = filenames[i], Index = temp.AllImagePathList.Count });
+                    flowItemToolReadImageFolder.AllImagePathList.Add(new ImagePath() { Path = filenames[i], Index = flowItemToolReadImageFolder.AllImagePathList.Count });
                 }
             }
         }
 
         private void bt_AddImageClick(object sender, RoutedEventArgs e)
         {
-            var temp = this.DataContext as FlowItemToolReadImageFolder;
+            var flowItemToolReadImageFolder = this.DataContext as FlowItemToolReadImageFolder;
 
             var dialog = new Microsoft.Win32.OpenFileDialog()
             {
@@ -98,19 +97,19 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
                 {
                     // Index is taken from the count before each add, so new items continue the
                     // list numbering.
-                    temp.AllImagePathList.Add(new ImagePath() { Path = filenames[i], Index = temp.AllImagePathList.Count });
+                    flowItemToolReadImageFolder.AllImagePathList.Add(new ImagePath() { Path = filenames[i], Index = flowItemToolReadImageFolder.AllImagePathList.Count });
                 }
             }
         }
 
         private void bt_FirstOneClick(object sender, RoutedEventArgs e)
         {
-            var temp = this.DataContext as FlowItemToolReadImageFolder;
-            if (temp != null)
+            var flowItemToolReadImageFolder = this.DataContext as FlowItemToolReadImageFolder;
+            if (flowItemToolReadImageFolder != null)
             {
-                if (temp.AllImagePathList.Count > 0)
+                if (flowItemToolReadImageFolder.AllImagePathList.Count > 0)
                 {
-                    temp.SelectedImagePath = temp.AllImagePathList[0];
+                    flowItemToolReadImageFolder.SelectedImagePath = flowItemToolReadImageFolder.AllImagePathList[0];
                 }
             }
         }
@@ -124,8 +123,8 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         {
             if (((System.Windows.Controls.Button)sender).DataContext is ImagePath imagePath)
             {
-                var temp = this.DataContext as FlowItemToolReadImageFolder;
-                temp.AllImagePathList.Remove(imagePath);
+                var flowItemToolReadImageFolder = this.DataContext as FlowItemToolReadImageFolder;
+                flowItemToolReadImageFolder.AllImagePathList.Remove(imagePath);
             }
         }
 

@@ -76,9 +76,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         protected override RunResult DoFunction(RunFunctionState runFunctionState)
         {
             // Loads the file named by the path input; the loaded bytes become the output image.
-            var tempPath = new BitmapPath(ImagePath.GetValue());
-
-            OutBitmap.SetDesiredValue(tempPath.ImageBytes);  
+            OutBitmap.SetDesiredValue(new BitmapPath(ImagePath.GetValue()).ImageBytes);
 
             return RunResult.Success;
         }

@@ -36,7 +36,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         #region 成员变量
         private XldModel currentXldModel;
         private ObservableCollection<XldModel> xldModels = new ObservableCollection<XldModel>();
-        private object modelobj;
+        private object modelObj;
         private double angleStart = -10;
         private double angleEnd = 10;
         private double scaleMin = 0.9;
@@ -86,7 +86,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             DeleteAllTemplateCommand = new DelegateCommand(OnDeleteAllTemplateClick);
             EditTemplateCommand = new DelegateCommand<UIElement>(OnEditTemplateClick);
             // Any add, remove, move or replace in the template list rebuilds the combined model,
-            // so modelobj always follows list order.
+            // so modelObj always follows list order.
             xldModels.CollectionChanged += XldModels_CollectionChanged;
         }
 
@@ -104,7 +104,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
                 modelList.Add(xldModels[i].TemplateMatchingWinUserControlViewModel.ModelBytes);
             }
             // Assigns the field directly, so no change notification is raised for ModelObj.
-            modelobj = FV.CombineModels(modelList.ToArray());
+            modelObj = FV.CombineModels(modelList.ToArray());
         }
         #region 属性
         public XldModel CurrentXldModel
@@ -119,15 +119,15 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             }
         }
 
-        private void OnEditTemplateClick(UIElement uIElement)
+        private void OnEditTemplateClick(UIElement uiElement)
         {
             if (currentXldModel == null)
                 return;
-            var win = ((FrameworkElement)uIElement).GetWindowFromControl();
+            var win = ((FrameworkElement)uiElement).GetWindowFromControl();
             TemplateMatchingSettingWindow settingW = new TemplateMatchingSettingWindow();
             // The dialog edits a clone, so Cancel leaves the stored template untouched.
-            var op = currentXldModel.TemplateMatchingWinUserControlViewModel.Clone();
-            settingW.DataContext = op;
+            var viewModel = currentXldModel.TemplateMatchingWinUserControlViewModel.Clone();
+            settingW.DataContext = viewModel;
             settingW.Title = "编辑模板".Convert();
             TemplateMatchingWinUserControl uc = new TemplateMatchingWinUserControl();
             settingW.Content = uc;
@@ -137,15 +137,15 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             settingW.Height = 580;
             settingW.ShowDialog();
 
-            if (op.IsButtonOK)
+            if (viewModel.IsButtonOK)
             {
                 // Replacing by remove then insert at the same index keeps the order and triggers a
                 // rebuild of the combined model.
                 int index = xldModels.IndexOf(currentXldModel);
                 xldModels.RemoveAt(index);
                 var xldModel = new XldModel(xldModels);
-                xldModel.Name = op.TemplateName;
-                xldModel.TemplateMatchingWinUserControlViewModel = op;
+                xldModel.Name = viewModel.TemplateName;
+                xldModel.TemplateMatchingWinUserControlViewModel = viewModel;
                 xldModels.Insert(index, xldModel);
                 CurrentXldModel = xldModel;
             }
@@ -156,20 +156,20 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         private void OnDeleteAllTemplateClick()
         {
             // Asks for confirmation; anything but Yes leaves the templates in place.
-            var dr = CustomDialogWindow.ShowDialog(new CommonMessage(MessageType.Warning,this,"202412112255001", "是否确认删除所有模板？"), DialogType.OKCancel);
-            if (dr.Result != ButtonResult.Yes)
+            var dialogResult = CustomDialogWindow.ShowDialog(new CommonMessage(MessageType.Warning,this,"202412112255001", "是否确认删除所有模板？"), DialogType.OKCancel);
+            if (dialogResult.Result != ButtonResult.Yes)
                 return;
             // Clearing goes through the property but it is the same collection, so the rebuild
             // handler still runs.
             XldModels.Clear();
         }
 
-        private void OnCreateModelClick(UIElement uIElement)
+        private void OnCreateModelClick(UIElement uiElement)
         {
-            var win = ((FrameworkElement)uIElement).GetWindowFromControl();
+            var win = ((FrameworkElement)uiElement).GetWindowFromControl();
             TemplateMatchingSettingWindow settingW = new TemplateMatchingSettingWindow();
-            TemplateMatchingWinUserControlViewModel winw = new TemplateMatchingWinUserControlViewModel(this);
-            settingW.DataContext = winw;
+            TemplateMatchingWinUserControlViewModel viewModel = new TemplateMatchingWinUserControlViewModel(this);
+            settingW.DataContext = viewModel;
             settingW.Title = "编辑模板".Convert();
             TemplateMatchingWinUserControl uc = new TemplateMatchingWinUserControl();
             settingW.Content = uc;
@@ -181,11 +181,11 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             win.Owner.Activate();
             // A template is only added if the dialog was confirmed and actually produced model
             // bytes.
-            if (winw.IsButtonOK&&winw.ModelBytes!=null)
+            if (viewModel.IsButtonOK&&viewModel.ModelBytes!=null)
             {
                 var xldModel = new XldModel(xldModels);
-                xldModel.Name = winw.TemplateName;
-                xldModel.TemplateMatchingWinUserControlViewModel = winw;
+                xldModel.Name = viewModel.TemplateName;
+                xldModel.TemplateMatchingWinUserControlViewModel = viewModel;
                 xldModels.Add(xldModel);
                 CurrentXldModel = xldModel;
             }
@@ -203,18 +203,16 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             if (openFileDialog.ShowDialog() == true)
             {
                 // Multiselect is off, so the first file name is the only one.
-                string[] names = openFileDialog.FileNames;
-                string fileName = names[0];
+                string fileName = openFileDialog.FileNames[0];
                 string name = System.IO.Path.GetFileName(fileName);
-                var ss = name.Split('.');
                 // The template name is the file name up to its first dot.
-                name = ss[0];
-                string temp = File.ReadAllText(fileName);
+                name = name.Split('.')[0];
+                string content = File.ReadAllText(fileName);
                 // The file contents are deserialized and must be a template view model; the view
                 // model is then reattached to this tool.
-                TemplateMatchingWinUserControlViewModel winw = (TemplateMatchingWinUserControlViewModel)temp.DeserializeObject();
-                winw.SetOwner(this);
-                xldModel.TemplateMatchingWinUserControlViewModel = winw;
+                TemplateMatchingWinUserControlViewModel viewModel = (TemplateMatchingWinUserControlViewModel)content.DeserializeObject();
+                viewModel.SetOwner(this);
+                xldModel.TemplateMatchingWinUserControlViewModel = viewModel;
                 xldModel.Name = name;
                 xldModels.Add(xldModel);
                 CurrentXldModel = xldModel;
@@ -274,11 +272,11 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         {
             get
             {
-                return modelobj;
+                return modelObj;
             }
             set
             {
-                SetProperty(ref modelobj, value);
+                SetProperty(ref modelObj, value);
             }
         }
 
@@ -403,7 +401,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             // previous run. A null input image is an error, as in the ROI tool.
             if (InBitmap.GetValue() == null)
                 throw new Exception("输入参数为空");
-            int n = FV.FindScaledShapeModelXld(InBitmap.GetValue().ToBitmap(), modelobj, angleStart, angleEnd, scaleMin, scaleMax,
+            int n = FV.FindScaledShapeModelXld(InBitmap.GetValue().ToBitmap(), modelObj, angleStart, angleEnd, scaleMin, scaleMax,
                 minScore, numMatches, maxOverLap, subPix, numLevels, greediness, out double row, out double col, out double angle, out double scale, out double score, out object result);
             // Only a positive match count gives OK; otherwise the run aborts with the zeroed
             // outputs and the unchanged input image.

@@ -208,15 +208,15 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
             };
             saveFileDialog.Title = LanguageConvertor.Convert("保存模板工程");
             // A cancelled dialog yields null and nothing is written.
-            string openFileName = saveFileDialog.ShowDialog() == true ? saveFileDialog.FileName : null;
-            if (openFileName != null)
+            string fileName = saveFileDialog.ShowDialog() == true ? saveFileDialog.FileName : null;
+            if (fileName != null)
             {
                 try
                 {
                     // Serializing the whole view model writes every DataMember, including images
                     // and the model, to the project file.
                     string content = Serialize();
-                    File.WriteAllText(openFileName, content);
+                    File.WriteAllText(fileName, content);
                     ShowDieAway.Show(LanguageConvertor.Convert("保存模板工程成功"));
                 }
                 catch (Exception ex)
@@ -258,7 +258,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
             }
             // Assigning the result runs FilterWork through the setter, so the filtered contours
             // refresh at once.
-            EdgesdModelPathPointCollection = FV.EdgesSub(OriginBitmap.ToBitmap(), new System.Windows.Rect(roiX, roiY, roiWidth, roiHeight), filter, alpha, thresholdLow, thresholdHigh);
+            EdgesModelPathPointCollection = FV.EdgesSub(OriginBitmap.ToBitmap(), new System.Windows.Rect(roiX, roiY, roiWidth, roiHeight), filter, alpha, thresholdLow, thresholdHigh);
         }
         /// <summary>
         /// 生成模板命令
@@ -320,17 +320,17 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
 
                     // Null pyramid level, angle step and scale step values are passed as they are,
                     // left for the model creator to handle.
-                    FV.CreateScaledShapeModelXld(pathPointCollection, numlevels, angleStart, angleEnd, angleStep, scaleMin, scaleMax, scaleStep, minContrast, out byte[] XldData, out double OriginRow, out double OriginCol);
+                    FV.CreateScaledShapeModelXld(pathPointCollection, numLevels, angleStart, angleEnd, angleStep, scaleMin, scaleMax, scaleStep, minContrast, out byte[] xldData, out double originRow, out double originCol);
                     //3赋值
-                    ModelBytes modelBytes = new ModelBytes(XldData, imageBytesCropped, OriginBitmap)
+                    ModelBytes modelBytes = new ModelBytes(xldData, imageBytesCropped, OriginBitmap)
                     {
-                        OriginRow = OriginRow,
-                        OriginCol = OriginCol,
+                        OriginRow = originRow,
+                        OriginCol = originCol,
                         ModelRectInOrigin = new System.Windows.Rect(roiX, roiY, roiWidth, roiHeight)
                     };
                     // The contours are read back from the model bytes so the display shows exactly
                     // what the model holds.
-                    FV.TransformModelFromModelBytes(XldData, out object _, out PathPointCollection pathPointCollectionByte);
+                    FV.TransformModelFromModelBytes(xldData, out object _, out PathPointCollection pathPointCollectionByte);
                     modelBytes.PathPointCollection = pathPointCollectionByte;
                     ModelBytes = modelBytes;
                     return true;
@@ -374,28 +374,28 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
             if (isPixAlign)
             {
                 //宽度进位为4的倍数
-                int width = cropArea.Width;
+                int stride = cropArea.Width;
                 // A scratch bitmap of the crop size is made only to read its stride, which GDI+
                 // pads to a multiple of 4 bytes.
-                System.Drawing.Bitmap bitmap1 = new System.Drawing.Bitmap(cropArea.Width, cropArea.Height, bitmap.PixelFormat);
-                var data1 = bitmap1.LockBits(new System.Drawing.Rectangle(0, 0, bitmap1.Width, bitmap1.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap1.PixelFormat);
-                width = data1.Stride;
-                bitmap1.UnlockBits(data1);
-                bitmap1.Dispose();
+                System.Drawing.Bitmap probeBitmap = new System.Drawing.Bitmap(cropArea.Width, cropArea.Height, bitmap.PixelFormat);
+                var probeData = probeBitmap.LockBits(new System.Drawing.Rectangle(0, 0, probeBitmap.Width, probeBitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, probeBitmap.PixelFormat);
+                stride = probeData.Stride;
+                probeBitmap.UnlockBits(probeData);
+                probeBitmap.Dispose();
                 // Bytes per pixel turn the stride back into a pixel width; formats other than 8,
                 // 24 or 32 bits per pixel throw.
-                int pixelInBytes = 1;
+                int bytesPerPixel = 1;
                 if (bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
                 {
-                    pixelInBytes = 1;
+                    bytesPerPixel = 1;
                 }
                 else if (bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppRgb || bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format32bppArgb)
                 {
-                    pixelInBytes = 4;
+                    bytesPerPixel = 4;
                 }
                 else if (bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format24bppRgb)
                 {
-                    pixelInBytes = 3;
+                    bytesPerPixel = 3;
                 }
                 else
                 {
@@ -403,7 +403,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
                 }
                 // For example, a 24-bit crop 101 pixels wide has a 303-byte row, padded to a
                 // 304-byte stride, giving 304 / 3 = 101 pixels.
-                cropArea.Width = width / pixelInBytes;
+                cropArea.Width = stride / bytesPerPixel;
             }
             // The new bitmap uses the default pixel format, not the format of the source image.
             System.Drawing.Bitmap newBitmap = new System.Drawing.Bitmap(cropArea.Width, cropArea.Height);
@@ -415,10 +415,8 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
                 graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
                 graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 
-                {
-                    graphics.DrawImage(bitmap, new System.Drawing.Rectangle(0, 0, newBitmap.Width, newBitmap.Height),
-                        cropArea, System.Drawing.GraphicsUnit.Pixel);
-                }
+                graphics.DrawImage(bitmap, new System.Drawing.Rectangle(0, 0, newBitmap.Width, newBitmap.Height),
+                    cropArea, System.Drawing.GraphicsUnit.Pixel);
             }
             return newBitmap;
         }
@@ -505,9 +503,9 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
 		/// <summary>
 		/// 边缘的路径集合
 		/// </summary>
-		PathPointCollection edgesdModelPathPointCollection;
+		PathPointCollection edgesModelPathPointCollection;
 
-		int? numlevels;
+		int? numLevels;
 		double? angleStep;
 		double? scaleStep;
 		#endregion
@@ -526,14 +524,14 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
         /// <summary>
         /// 边缘的路径集合
         /// </summary>
-        public PathPointCollection EdgesdModelPathPointCollection
+        public PathPointCollection EdgesModelPathPointCollection
         {
-            get => edgesdModelPathPointCollection;
+            get => edgesModelPathPointCollection;
             set
             {
                 // A new edge set always refilters, even while deserializing, unlike the filter
                 // parameter setters.
-                SetProperty(ref edgesdModelPathPointCollection, value, () =>
+                SetProperty(ref edgesModelPathPointCollection, value, () =>
                 {
                     FilterWork();
                 });
@@ -578,7 +576,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
         /// 金字塔层数
         /// </summary>
         [DataMember]
-        public int? Numlevels { get => numlevels; set => SetProperty(ref numlevels, value); }
+        public int? Numlevels { get => numLevels; set => SetProperty(ref numLevels, value); }
         /// <summary>
         /// 开始角°
         /// </summary>
@@ -765,7 +763,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
         {
             // With no edges detected yet there is nothing to filter, and the current filtered data
             // is kept.
-            if (EdgesdModelPathPointCollection == null)
+            if (EdgesModelPathPointCollection == null)
             {
                 return;
             }
@@ -774,12 +772,12 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
             // threshold are dropped in both modes.
             if (selectedFilterCondition== "大于")
             {
-                PathPoint[] result = EdgesdModelPathPointCollection.Items.Where(t => t.Length > filterNumValue).ToArray();
+                PathPoint[] result = EdgesModelPathPointCollection.Items.Where(t => t.Length > filterNumValue).ToArray();
                 pathPointCollection = new PathPointCollection(result);
             }
             else if (selectedFilterCondition == "小于")
             {
-                PathPoint[] result = EdgesdModelPathPointCollection.Items.Where(t => t.Length < filterNumValue).ToArray();
+                PathPoint[] result = EdgesModelPathPointCollection.Items.Where(t => t.Length < filterNumValue).ToArray();
                 pathPointCollection = new PathPointCollection(result);
             }
             // The style of the previous filtered set is carried over so a refilter does not reset
@@ -827,8 +825,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
         {
             // The owner type is registered as a known type so the owner reference can be written
             // out.
-            var serialize = Helper.SerializeObject(this, new Type[] { typeof(FlowItemToolTemplateMatching) }, null);
-            return serialize;
+            return Helper.SerializeObject(this, new Type[] { typeof(FlowItemToolTemplateMatching) }, null);
         }
         /// <summary>
         /// json反序列化
@@ -853,8 +850,7 @@ namespace FlowVisualStudio.FlowMachineVisionPlug.TemplateMatching
         {
             // Cloning goes through JSON, so only DataMember properties survive; the commands come
             // from the constructor.
-            var serialize = Serialize();
-            return Deserialize(serialize);
+            return Deserialize(Serialize());
         }
     }
 }

@@ -90,13 +90,13 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
             // A missing input image is an error, as in the ROI tool.
             if (InBitmap.GetValue() == null)
                 throw new Exception("输入参数为空");
-            var tempBmp = InBitmap.GetValue().ToBitmap();
-            var bmp = FV.RgbToGray(tempBmp);
+            var inputBitmap = InBitmap.GetValue().ToBitmap();
+            var grayBitmap = FV.RgbToGray(inputBitmap);
 
             //输出参数的赋值
-            OutBitmap.SetDesiredValue(ImageBytes.FromBitmap(bmp));
-            tempBmp.Dispose();
-            bmp.Dispose();
+            OutBitmap.SetDesiredValue(ImageBytes.FromBitmap(grayBitmap));
+            inputBitmap.Dispose();
+            grayBitmap.Dispose();
 
 
             return RunResult.Success;

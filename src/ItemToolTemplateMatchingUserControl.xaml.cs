@@ -25,12 +25,12 @@ namespace FlowVisualStudio.FlowMachineVisionPlug
         {
             ContextMenu contextMenu = new ContextMenu();
 
-            MenuItem menuItem = new MenuItem();
-            menuItem.Header = "删除".Convert();
-            contextMenu.Items.Add(menuItem);
-            MenuItem m = new MenuItem();
-            m.Header = "编辑".Convert();
-            contextMenu.Items.Add(m);
+            MenuItem deleteMenuItem = new MenuItem();
+            deleteMenuItem.Header = "删除".Convert();
+            contextMenu.Items.Add(deleteMenuItem);
+            MenuItem editMenuItem = new MenuItem();
+            editMenuItem.Header = "编辑".Convert();
+            contextMenu.Items.Add(editMenuItem);
         }
     }
 }
